@@ -144,8 +144,9 @@ namespace CheckHobbyProcess {
             this._hobbyProcessList = new System.Collections.Generic.List<System.Diagnostics.Process>();
             this.MainWindow = new MainWindow();
 
-            // 通知ウィンドウを最前面へ表示
+            // 通知ウィンドウを作って隠しておく（Showでウィンドウが作られる。表示は遊びプロセスを見つけたときと、テスト実行時だけ）
             MainWindow.Show();
+            MainWindow.Visibility = System.Windows.Visibility.Hidden;
 
             // タイマー開始
             this._timer = new System.Windows.Threading.DispatcherTimer();
@@ -168,6 +169,12 @@ namespace CheckHobbyProcess {
             // テスト実行
             if (e.Args.Length == 1 && e.Args[0] == "test") {
                 MainWindow.Visibility = System.Windows.Visibility.Visible;
+
+                // 通知音
+                try {
+                    CautionSound.Play();
+                } catch {
+                }
             }
 
             // 設定ファイル読み込みエラーの通知
