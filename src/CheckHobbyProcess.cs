@@ -211,7 +211,10 @@ namespace CheckHobbyProcess {
                 var targetPathNames = config.TargetPathNames;
                 var untouchableProcessNames = config.UntouchableProcessNames;
 
-                // 遊びプロセスを取得
+                // 遊びプロセスを取得（前回のチェックで見つけたプロセスのハンドルは解放する）
+                foreach (System.Diagnostics.Process p in _hobbyProcessList) {
+                    p.Dispose();
+                }
                 _hobbyProcessList.Clear();
                 System.Diagnostics.Process[] processList = System.Diagnostics.Process.GetProcesses();
                 bool isHobbyProcessFound = false;
@@ -222,6 +225,9 @@ namespace CheckHobbyProcess {
                         // acts only on what the latest scan in the check period found.
                         _hobbyProcessList.Add(p);
                         isHobbyProcessFound = true;
+                    } else {
+                        // 遊びプロセスでなければ、ハンドルを解放
+                        p.Dispose();
                     }
                 }
 
@@ -370,10 +376,10 @@ namespace CheckHobbyProcess {
                     // process does not end the whole scan.
                     var filename = p.MainModule.FileName;
                     foreach (string pathname in targetPathNames) {
-                        // This is a plain prefix test on the full executable path, using the
-                        // current culture and matching case. For example, "C:\Games" also matches
-                        // "C:\GamesOld\x.exe", and "c:\games" does not match "C:\Games\x.exe".
-                        if (filename.StartsWith(pathname)) {
+                        // The executable must lie in the folder or below it. Windows paths ignore
+                        // case, so "c:\games" matches "C:\Games\x.exe", and the folder is closed
+                        // with '\\' so that "C:\Games" does not match "C:\GamesOld\x.exe".
+                        if (filename.StartsWith(pathname.TrimEnd('\\') + '\\', System.StringComparison.OrdinalIgnoreCase)) {
                             return true;
                         }
                     }

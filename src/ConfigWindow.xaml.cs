@@ -62,7 +62,7 @@ namespace CheckHobbyProcess {
         }
 
         /// <summary>
-        /// 複数行の文字列を一行ずつのリストへ（空行は除く。空のパスはすべてのプロセスに一致してしまうので。）
+        /// 複数行の文字列を一行ずつのリストへ（空行は除く。）
         /// </summary>
         private static System.Collections.Generic.List<string> ToLines(string text) {
             var lines = text.Split(new string[] { "\r\n", "\n" }, System.StringSplitOptions.None);
