@@ -110,8 +110,7 @@ namespace CheckHobbyProcess {
         /// 配列を作りなおさなくてすむように候補を保持してあるので、それを使ってプロセスを停止する。
         /// </remarks>
         public void StopHobbyProcesses() {
-            var processList = this._hobbyProcessList;
-            foreach (System.Diagnostics.Process p in processList) {
+            foreach (System.Diagnostics.Process p in this._hobbyProcessList) {
                 try {
                     // CloseMainWindow only asks the program to close, and the program may refuse
                     // or show a save prompt. Close then frees this Process object's handle without
@@ -283,7 +282,7 @@ namespace CheckHobbyProcess {
             bool? dialogResult = _configWindow.ShowDialog();
             // Settings are saved only when the dialog returns true. A cancel or close leaves the
             // file unchanged.
-            if ((dialogResult == true) && (dialogResult.HasValue)) {
+            if (dialogResult == true) {
                 // 検証を実行して、正常値が返ってきた場合。
                 try {
                     CheckHobbyProcess.AppConfig.Save();
