@@ -416,7 +416,7 @@ namespace CheckHobbyProcess {
         private void RestartTimer(int interval, bool timeIsInMinutes) {
             // インターバル。
             // 補足：SpanにかけるdoubleはOverflowExceptionを投げるので、(int)にして入れる（http://msdn.microsoft.com/ja-jp/library/system.timespan.fromseconds(v=vs.100).aspx）
-            System.TimeSpan newTimer = (timeIsInMinutes) ? System.TimeSpan.FromMinutes(interval) : System.TimeSpan.FromSeconds(interval);
+            System.TimeSpan newInterval = (timeIsInMinutes) ? System.TimeSpan.FromMinutes(interval) : System.TimeSpan.FromSeconds(interval);
 
             // タイマー再起動
             // CAUTION: System.Windows.Forms.Timerではなく、System.Windows.Threading.DispatcherTimerの場合は、Tickイベントが実行中にタイマーのプロパティを変更できない（InvalidOperationExceptionを投げる）ので注意。http://msdn.microsoft.com/ja-jp/library/system.windows.forms.timer.aspx
@@ -424,7 +424,7 @@ namespace CheckHobbyProcess {
             // Stop, set Interval, then Start restarts the countdown from zero, so the next tick
             // comes a full interval after this call. This holds even when the call comes from
             // inside OnTimerTick.
-            _timer.Interval = newTimer;
+            _timer.Interval = newInterval;
             _timer.Start();
         }
         
