@@ -343,7 +343,7 @@ namespace CheckHobbyProcess {
         /// タスクチェック対象の曜日と時刻か
         /// </summary>
         /// <param name="checkPeriodOfTime">タスクチェックの対象にする曜日と時刻</param>
-        /// <returns>あたなら1\以外は0</returns>
+        /// <returns>あたりならtrue、以外はfalse</returns>
         private bool IsCheckPeriodOfTime(bool[][] checkPeriodOfTime) {
             var now = System.DateTime.Now;
             int day = (int)now.DayOfWeek;
@@ -357,7 +357,7 @@ namespace CheckHobbyProcess {
         /// <summary>
         /// 遊びプロセスかどうか
         /// </summary>
-        /// <returns>あたなら1\以外は0</returns>
+        /// <returns>あたりならtrue、以外はfalse</returns>
         private bool IsTarget(System.Diagnostics.Process p, System.Collections.Generic.List<string> targetProcessNames, System.Collections.Generic.List<string> targetPathNames, string[] untouchableProcessNames) {
             // The untouchable list is checked first, so a name listed there is never a target,
             // even if it also appears in the target names or lies under a target path.
